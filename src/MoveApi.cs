@@ -137,7 +137,7 @@ public static class MoveApi
         return p
             && p == Player._mainPlayer
             && p._currentGameCondition == GameCondition.IN_GAME
-            && p._currentPlayerCondition == PlayerCondition.NORMAL
+            && p._currentPlayerCondition == PlayerCondition.LOADED
             && !p._bufferingStatus
             && !p._isHidden;
     }
