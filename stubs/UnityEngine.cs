@@ -38,7 +38,7 @@ namespace UnityEngine {
         /// </summary>
         public static void Step(float seconds = 1f / 60f) {
             before.Clear(); before.UnionWith(now); now.Clear(); now.UnionWith(held);
-            Time.frameCount++; Time.deltaTime = seconds; Time.unscaledTime += seconds; Time.time += seconds;
+            Time.frameCount++; Time.deltaTime = seconds; Time.unscaledTime += seconds;
             var order = behaviours.OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).ThenBy(b => b.serial).ToList();
             foreach (var b in order) if (Runs(b) && !b.started) { b.started = true; Send(b, "Start"); }
             foreach (var b in order) if (Runs(b) && b.started) Send(b, "Update");
@@ -228,7 +228,6 @@ namespace UnityEngine {
 
     public static class Time {
         public static int frameCount { get; internal set; }
-        public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 60f;
     }
@@ -264,8 +263,6 @@ namespace UnityEngine {
 
     public static class Debug {
         public static void Log(object message) => Console.WriteLine("[Unity] " + message);
-        public static void LogWarning(object message) => Console.WriteLine("[Unity warning] " + message);
-        public static void LogError(object message) => Console.WriteLine("[Unity error] " + message);
         public static void LogException(Exception exception) => Console.WriteLine("[Unity exception] " + exception);
     }
 
@@ -287,7 +284,6 @@ namespace UnityEngine {
         public static Vector2 Scale(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
@@ -311,7 +307,6 @@ namespace UnityEngine {
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
