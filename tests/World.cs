@@ -37,6 +37,8 @@ static class World {
         return Player;
     }
 
+    internal static string ConfigText() => File.ReadAllText(Path.Combine(Paths.ConfigPath, ModlistPlugin.Id + ".cfg"));
+
     /// <summary>Sends a chat line as the game does: Enter goes down, then comes up a frame later.</summary>
     internal static void Say(string line) {
         Player._chatBehaviour.TypeLine(line);
@@ -53,9 +55,13 @@ static class World {
     internal static string Screen() => string.Join("|", Object.FindObjectsOfType<Canvas>()
         .SelectMany(c => c.GetComponentsInChildren<Text>()).Select(t => t.text));
 
-    /// <summary>Clicks the button whose caption (or gear) is in the row showing the title.</summary>
-    internal static void Click(string caption) {
-        var button = Object.FindObjectsOfType<Button>().First(b => b.GetComponentsInChildren<Text>().Any(t => t.text == caption));
+    /// <summary>The object name of the focused cell ("M 1", " 1" for a gear, "Close 2"…).</summary>
+    internal static string Focused() => Object.FindObjectsOfType<Button>()
+        .Where(b => b.GetComponentsInChildren<Text>().Any(t => t.color.r < .2f)).Select(b => b.gameObject.name).SingleOrDefault();
+
+    /// <summary>Clicks the button by its object name, the mouse button down for that frame.</summary>
+    internal static void Click(string name) {
+        var button = Object.FindObjectsOfType<Button>().Single(b => b.gameObject.name == name);
         Host.Hold(KeyCode.Mouse0); button.onClick.Invoke(); Host.Step(); Host.Release(KeyCode.Mouse0);
         Host.Run(.25f);
     }
