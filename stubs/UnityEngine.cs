@@ -113,7 +113,6 @@ namespace UnityEngine {
             transform = (Transform)Attach(types.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform());
             foreach (var type in types) if (!typeof(Transform).IsAssignableFrom(type)) AddComponent(type);
         }
-        public GameObject() : this("New Game Object") { }
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => active = value;
