@@ -82,9 +82,8 @@ namespace BepInEx.Configuration {
     public sealed class ConfigFile {
         readonly string path;
         readonly SortedDictionary<string, SortedDictionary<string, string>> saved = new(StringComparer.Ordinal);
-        readonly Dictionary<(string, string), Func<string>> bound = new();
-        readonly Dictionary<(string, string), object> entries = new();
-        readonly Dictionary<(string, string), string> descriptions = new();
+        /// <summary>Each bound entry, how to write its value, and its description.</summary>
+        readonly Dictionary<(string, string), (object entry, Func<string> value, string description)> bound = new();
 
         public ConfigFile(string path) {
             this.path = path;
@@ -105,23 +104,22 @@ namespace BepInEx.Configuration {
         }
         /// <summary>Binding a key again gives the same entry.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) {
-            if (entries.TryGetValue((section, key), out var known)) return (ConfigEntry<T>)known;
+            if (bound.TryGetValue((section, key), out var known)) return (ConfigEntry<T>)known.entry;
             var entry = new ConfigEntry<T>(defaultValue);
             if (Section(section).TryGetValue(key, out var text)) {
                 try { entry.Value = typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), text, true) : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture); }
                 catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException) { }
             }
-            entries[(section, key)] = entry; descriptions[(section, key)] = description;
-            bound[(section, key)] = () => Convert.ToString(entry.Value, CultureInfo.InvariantCulture);
+            bound[(section, key)] = (entry, () => Convert.ToString(entry.Value, CultureInfo.InvariantCulture), description);
             return entry;
         }
         public void Save() {
-            foreach (var pair in bound) Section(pair.Key.Item1)[pair.Key.Item2] = pair.Value();
+            foreach (var pair in bound) Section(pair.Key.Item1)[pair.Key.Item2] = pair.Value.value();
             var lines = new List<string>();
             foreach (var section in saved) {
                 lines.Add("[" + section.Key + "]");
                 foreach (var key in section.Value) {
-                    if (descriptions.TryGetValue((section.Key, key.Key), out var description)) lines.Add("## " + description);
+                    if (bound.TryGetValue((section.Key, key.Key), out var known)) lines.Add("## " + known.description);
                     lines.Add(key.Key + " = " + key.Value);
                 }
                 lines.Add("");

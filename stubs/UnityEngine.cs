@@ -39,7 +39,7 @@ namespace UnityEngine {
         public static void Step(float seconds = 1f / 60f) {
             before.Clear(); before.UnionWith(now); now.Clear(); now.UnionWith(held);
             Time.frameCount++; Time.deltaTime = seconds; Time.unscaledTime += seconds;
-            var order = behaviours.OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).ThenBy(b => b.serial).ToList();
+            var order = behaviours.OrderBy(b => b.order).ThenBy(b => b.serial).ToList();
             foreach (var b in order) if (Runs(b) && !b.started) { b.started = true; Send(b, "Start"); }
             foreach (var b in order) if (Runs(b) && b.started) Send(b, "Update");
             foreach (var b in order) if (Runs(b) && b.started) Send(b, "LateUpdate");
@@ -121,7 +121,9 @@ namespace UnityEngine {
         public Component AddComponent(Type type) => Attach((Component)Activator.CreateInstance(type, true));
         Component Attach(Component c) {
             c.gameObject = this; c.name = name; components.Add(c);
-            if (c is MonoBehaviour b) { b.serial = ++Host.serial; Host.behaviours.Add(b); Host.Send(b, "Awake"); }
+            if (c is MonoBehaviour b) {
+                b.serial = ++Host.serial; b.order = b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+                Host.behaviours.Add(b); Host.Send(b, "Awake"); }
             return c;
         }
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
@@ -154,6 +156,7 @@ namespace UnityEngine {
     public class MonoBehaviour : Behaviour {
         internal bool started;
         internal long serial;
+        internal int order;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
