@@ -14,8 +14,7 @@ namespace AtlyssCommandLib.API {
     public enum ChatCommandType { AtlyssCommand }
 
     public sealed class CommandOptions {
-        public ChatCommandType Type { get; }
-        public CommandOptions(ChatCommandType type) { Type = type; }
+        public CommandOptions(ChatCommandType type) { }
     }
 
     public sealed class Caller {

@@ -358,7 +358,6 @@ namespace UnityEngine {
     public struct Bounds {
         public Vector3 center, extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * .5f; }
-        public Vector3 size => extents * 2f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
@@ -416,23 +415,21 @@ namespace UnityEngine {
     }
 
     public sealed class Shader : Object {
-        static readonly string[] BuiltIn = { "Standard", "Sprites/Default", "UI/Default", "Unlit/Color" };
+        static readonly string[] BuiltIn = { "Standard", "Sprites/Default" };
         /// <summary>Known built-in shader names only; anything else is null.</summary>
         public static Shader Find(string name) => BuiltIn.Contains(name) ? new Shader { name = name } : null;
     }
 
     public sealed class Material : Object {
-        readonly Dictionary<string, string> tags = new();
-        readonly Dictionary<string, int> ints = new();
-        readonly HashSet<string> keywords = new();
         public Shader shader { get; }
         public Color color { get; set; } = Color.white;
         public int renderQueue { get; set; } = 2000;
         public Material(Shader shader) { this.shader = shader; }
-        public void SetOverrideTag(string tag, string value) => tags[tag] = value;
-        public void SetInt(string property, int value) => ints[property] = value;
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        /// <summary>No renderer reads the blend settings, so these keep nothing.</summary>
+        public void SetOverrideTag(string tag, string value) { }
+        public void SetInt(string property, int value) { }
+        public void EnableKeyword(string keyword) { }
+        public void DisableKeyword(string keyword) { }
     }
 
     public class Collider : Component {
@@ -473,7 +470,7 @@ namespace UnityEngine {
 
     public static class Resources {
         public static T GetBuiltinResource<T>(string path) where T : Object =>
-            typeof(T) == typeof(Font) && (path == "Arial.ttf" || path == "LegacyRuntime.ttf") ? (T)(Object)new Font(path) : null;
+            typeof(T) == typeof(Font) && path == "Arial.ttf" ? (T)(Object)new Font(path) : null;
     }
 }
 
