@@ -22,6 +22,7 @@ public sealed class SampleAddon : BaseUnityPlugin {
 public sealed class PublicAddon : BaseUnityPlugin {
     internal static int Menus;
     public string SyberoCommand => "pub";
+    void Awake() => Menus = 0;
     public void OpenSyberoMenu() => Menus++;
     public void OpenTordaRiaettings() => throw new InvalidOperationException("broken settings");
 }
@@ -44,11 +45,12 @@ public sealed class HiddenGearAddon : BaseUnityPlugin {
     public void OpenSyberoMenu() { }
 }
 
-/// <summary>Takes the sample's command a second time.</summary>
+/// <summary>Takes the sample's command a second time, which the plug-in skips.</summary>
 [BepInPlugin("test.copycat", "Sybero's Copycat", "5.0")]
 public sealed class CopycatAddon : BaseUnityPlugin {
     internal static int Menus;
-    public string SyberoCommand => "SAMPLE";
+    public string SyberoCommand => "sample";
+    void Awake() => Menus = 0;
     public void OpenSyberoMenu() => Menus++;
 }
 

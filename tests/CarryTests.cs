@@ -84,7 +84,9 @@ public class CarryTests {
     [Fact]
     public void NearestOfferWinsAndEqualDistancesGoToTheLowerInstanceId() {
         World.Load(); Offerer.Calls.Clear();
-        Crate("far", 2f); Crate("first", 1.5f); Crate("second", 1.5f); Host.Step();
+        // "first" has the lower instance id, but "second" offers before it in each frame.
+        var first = new GameObject("first");
+        Crate("far", 2f); Crate("second", 1.5f); first.AddComponent<Offerer>().Distance = 1.5f; Host.Step();
         Hold(.2f);
         Assert.Equal(new[] { "first tap" }, Offerer.Calls);
     }
@@ -106,6 +108,8 @@ public class CarryTests {
         gesture.Start(10f);
         Assert.Equal(MoveGestureEvent.None, gesture.Poll(10.9f, true, false, false, true, true));
         Assert.Equal(MoveGestureEvent.PickUp, gesture.Poll(11f, true, false, false, true, true));
+        gesture.Start(10f);
+        Assert.Equal(MoveGestureEvent.PickUp, gesture.Poll(11.5f, false, false, false, true, true));
         gesture.Start(10f);
         Assert.Equal(MoveGestureEvent.Tap, gesture.Poll(12f, false, false, false, true, false));
         Assert.Equal(90f, CarryHeading.Turn(0f, 1f, 1f, 0f), 3);

@@ -18,11 +18,14 @@ public class GameplayTests {
         Assert.True(ModlistApi.BlocksGameplay());
         Assert.True(SampleAddon.Blocked(player));
         Assert.False(SampleAddon.Blocked(other));
-        Host.Hold(KeyCode.W, KeyCode.Alpha1, KeyCode.Mouse1); Host.Run(.5f);
+        Host.Hold(KeyCode.W, KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha3, KeyCode.Z, KeyCode.P, KeyCode.Mouse0, KeyCode.Mouse1); Host.Run(.5f);
         Assert.Equal(0f, player.transform.position.z);
         Assert.Equal(0, player.GetComponent<PlayerCasting>()._skillsCast);
-        Assert.False(player._pCombat.IsBlockInput);
-        Assert.True(other._pCombat.IsBlockInput);
+        Assert.Equal(0, Object.FindObjectsOfType<QuickItemActionBarGUI>().Single()._itemsUsed);
+        Assert.Equal(0, player._pCombat._weaponSlot);
+        Assert.False(player._pCombat._weaponSheathed || player.GetComponent<PlayerPvp>()._pvpEnabled);
+        Assert.False(player._pCombat.IsBlockInput || player._pCombat.IsChargeAttackInput);
+        Assert.True(other._pCombat.IsBlockInput && other._pCombat.IsChargeAttackInput);
         Host.Release();
         player._pCombat.Init_Attack(); other._pCombat.Init_Attack();
         Assert.Equal(0, player._pCombat._attackCount);

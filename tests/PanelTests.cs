@@ -102,7 +102,8 @@ public class PanelTests {
 
     [Fact]
     public void AddonCommandsOpenTheMenuOrSettingsAndAnswerAnythingElseWithUsage() {
-        var player = World.Load(typeof(SampleAddon), typeof(HiddenGearAddon), typeof(CopycatAddon));
+        Player player = null;
+        Assert.DoesNotContain("Could not register", World.Logged(() => player = World.Load(typeof(SampleAddon), typeof(HiddenGearAddon), typeof(CopycatAddon))));
         World.Say("/sample");
         Assert.Equal(1, SampleAddon.Menus);
         World.Say("/sample settings");

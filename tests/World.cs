@@ -37,6 +37,13 @@ static class World {
         return Player;
     }
 
+    /// <summary>What the loader's log printed while the action ran.</summary>
+    internal static string Logged(Action action) {
+        var log = new StringWriter(); Console.SetOut(log);
+        try { action(); } finally { Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true }); }
+        return log.ToString();
+    }
+
     internal static string ConfigText() => File.ReadAllText(Path.Combine(Paths.ConfigPath, ModlistPlugin.Id + ".cfg"));
 
     /// <summary>Sends a chat line as the game does: Enter goes down, then comes up a frame later.</summary>
