@@ -56,7 +56,7 @@ namespace Tordaria.Modlist {
         /// releaseInput and releaseUntil form the release window, which keeps gameplay blocked
         /// after a menu closes until the confirm, back and attack inputs are let go.
         /// </summary>
-        bool releaseInput; Harmony harmony; GameObject root; Transform panel; Text status; Font font; Sprite panelArt, buttonArt;
+        bool releaseInput; Harmony harmony; GameObject root; Transform panel; Text status; Font font, symbolFont; Sprite panelArt, buttonArt;
         /// <summary>
         /// selected indexes routes, not items. requested and requestedAt hold a /modlist request
         /// that Update turns into Open. The prior fields store the cursor and event-system state
@@ -886,7 +886,7 @@ namespace Tordaria.Modlist {
             Add(row, 1, "", x, y, 35, fn, height);
             var parent = items[items.Count - 1].Background.transform;
             var gear = Label(parent, "⚙", 0, 0, 30, height, 17, TextAnchor.MiddleCenter, fn == null ? Dim : Paper);
-            var symbolFont = Font.CreateDynamicFontFromOSFont("Segoe UI Symbol", 18);
+            if (!symbolFont) symbolFont = Font.CreateDynamicFontFromOSFont("Segoe UI Symbol", 18);
             if (symbolFont) gear.font = symbolFont;
         }
         /// <summary>
