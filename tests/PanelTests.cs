@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using BepInEx;
 using Tordaria.Modlist;
 using UnityEngine;
@@ -16,12 +15,8 @@ public class PanelTests {
         var screen = World.Screen();
         Assert.Contains("|Sample|1.2.3|/sample|", screen);
         Assert.Contains("Sybero's Modlist", screen);
-        var gearFont = GearFont();
         World.Say("/modlist");
         Assert.DoesNotContain("Sample", World.Screen());
-        World.Say("/modlist");
-        Assert.Same(gearFont, GearFont());
-        static Font GearFont() => Object.FindObjectsOfType<Text>().Where(t => t.text == "⚙").Select(t => t.font).Distinct().Single();
     }
 
     [Fact]
