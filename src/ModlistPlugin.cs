@@ -658,7 +658,7 @@ namespace Tordaria.Modlist {
             if (!instance || !panel) return;
             var image = panel.GetComponent<Image>(); if (!image) return;
             var art = instance.MediaPanelArt(); if (art) { image.sprite = art; image.type = art.border.sqrMagnitude > .01f ? Image.Type.Sliced : Image.Type.Simple; }
-            image.color = image.sprite ? new Color(.76f,.65f,.51f) : new Color(.16f,.12f,.095f);
+            image.color = image.sprite ? new Color(.76f,.65f,.51f) : PanelColor;
             if (!footer) return;
             var rect = image.rectTransform; rect.sizeDelta = new Vector2(482, 494);
             var backing = panel.Find("Backing") as RectTransform; if (backing) backing.sizeDelta = new Vector2(458, 470);
