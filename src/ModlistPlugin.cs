@@ -805,9 +805,9 @@ namespace Tordaria.Modlist {
         void RegisterMenuCommands() {
             foreach (var info in BepInEx.Bootstrap.Chainloader.PluginInfos.Values) {
                 if (info == null || !info.Instance || info.Metadata.GUID == Id || !SuiteName(info.Metadata.Name)) continue;
-                // registeredRoutes ignores case, so a second plugin with the same command is
+                // registeredCommands ignores case, so a second plugin with the same command is
                 // skipped rather than registered twice.
-                string command = CommandOf(info); if (command == null || !registeredRoutes.Add(command)) continue;
+                string command = CommandOf(info); if (command == null || !registeredCommands.Add(command)) continue;
                 var routed = info; var slash = command;
                 try { CommandProvider.Root.RegisterCommand(command, "Open " + DisplayName(routed) + " or its settings.", (caller, args) => RouteCommand(caller, args, routed, slash), new CommandOptions(ChatCommandType.AtlyssCommand)); }
                 catch (Exception e) { Logger.LogWarning("Could not register /" + command + ": " + e.Message); }
@@ -927,10 +927,11 @@ namespace Tordaria.Modlist {
         /// Starting at -1 means no frame matches before the first capture.
         /// </summary>
         int bindFrame = -1, quietFrame = -1;
+        readonly HashSet<string> registeredCommands = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>
         /// Sequential layout mirrors XInput's state structure: packet number, button mask, two
         /// triggers, then four stick axes.
         /// </summary>
-        readonly HashSet<string> registeredRoutes = new HashSet<string>(StringComparer.OrdinalIgnoreCase); [StructLayout(LayoutKind.Sequential)] struct PadState { internal uint Packet; internal ushort Buttons; internal byte LeftTrigger, RightTrigger; internal short LeftX, LeftY, RightX, RightY; }
+        [StructLayout(LayoutKind.Sequential)] struct PadState { internal uint Packet; internal ushort Buttons; internal byte LeftTrigger, RightTrigger; internal short LeftX, LeftY, RightX, RightY; }
     }
 }
