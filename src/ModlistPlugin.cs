@@ -808,8 +808,7 @@ namespace Tordaria.Modlist {
                 // registeredCommands ignores case, so a second plugin with the same command is
                 // skipped rather than registered twice.
                 string command = CommandOf(info); if (command == null || !registeredCommands.Add(command)) continue;
-                var routed = info; var slash = command;
-                try { CommandProvider.Root.RegisterCommand(command, "Open " + DisplayName(routed) + " or its settings.", (caller, args) => RouteCommand(caller, args, routed, slash), new CommandOptions(ChatCommandType.AtlyssCommand)); }
+                try { CommandProvider.Root.RegisterCommand(command, "Open " + DisplayName(info) + " or its settings.", (caller, args) => RouteCommand(caller, args, info, command), new CommandOptions(ChatCommandType.AtlyssCommand)); }
                 catch (Exception e) { Logger.LogWarning("Could not register /" + command + ": " + e.Message); }
             }
         }
