@@ -757,7 +757,7 @@ namespace Tordaria.Modlist {
                     bool taken = false;
                     // A key counts as taken only by another slot whose opener is currently
                     // available, so bindings of missing plugins do not block it.
-                    foreach (var site in shortcuts) if (site.Value != capturing && site.Value.Binding.Value == key && ShortcutOpener(site.Value.Id, site.Value.Settings) != null) { taken = true; break; }
+                    foreach (var pair in shortcuts) if (pair.Value != capturing && pair.Value.Binding.Value == key && ShortcutOpener(pair.Value.Id, pair.Value.Settings) != null) { taken = true; break; }
                     if (taken) { bindingCaption.text = "Already bound. Try another key."; return true; }
                     capturing.Binding.Value = key; Config.Save(); FinishCapture(); return true;
                 }
@@ -772,19 +772,19 @@ namespace Tordaria.Modlist {
                 // Waiting for release keeps the shortcut key from passing into the screen it
                 // opens.
                 if (Input.GetKey(firing.Binding.Value)) return true;
-                Shortcut site = firing; firing = null;
-                var open = ShortcutOpener(site.Id, site.Settings);
+                Shortcut slot = firing; firing = null;
+                var open = ShortcutOpener(slot.Id, slot.Settings);
                 if (open == null) { BeginRelease(); return true; }
                 // The panel's own shortcut records no origin; other shortcuts do for 2 seconds, so
                 // closing the child does not reopen the panel.
-                shortcutOrigin = site.Id == Id && !site.Settings ? null : site.Id; shortcutOriginUntil = Time.unscaledTime + 2f;
+                shortcutOrigin = slot.Id == Id && !slot.Settings ? null : slot.Id; shortcutOriginUntil = Time.unscaledTime + 2f;
                 try { open(); } catch (Exception e) { shortcutOrigin = null; Logger.LogWarning("Could not open shortcut: " + e); }
                 return true;
             }
             // The first matching slot in dictionary order wins if several share a key.
-            if (Input.anyKeyDown) foreach (var site in shortcuts) {
-                KeyCode key = site.Value.Binding.Value;
-                if (Bindable(key) && Input.GetKeyDown(key) && ShortcutOpener(site.Value.Id, site.Value.Settings) != null) { firing = site.Value; return true; }
+            if (Input.anyKeyDown) foreach (var pair in shortcuts) {
+                KeyCode key = pair.Value.Binding.Value;
+                if (Bindable(key) && Input.GetKeyDown(key) && ShortcutOpener(pair.Value.Id, pair.Value.Settings) != null) { firing = pair.Value; return true; }
             }
             return false;
         }
