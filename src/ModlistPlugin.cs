@@ -657,7 +657,7 @@ namespace Tordaria.Modlist {
         internal static void StylePage(Transform panel, bool footer) {
             if (!instance || !panel) return;
             var image = panel.GetComponent<Image>(); if (!image) return;
-            var art = instance.MediaPanelArt(); if (art) { image.sprite = art; image.type = art.border.sqrMagnitude > .01f ? Image.Type.Sliced : Image.Type.Simple; }
+            var art = instance.SettingsPanelArt(); if (art) { image.sprite = art; image.type = art.border.sqrMagnitude > .01f ? Image.Type.Sliced : Image.Type.Simple; }
             image.color = image.sprite ? new Color(.76f,.65f,.51f) : PanelColor;
             if (!footer) return;
             var rect = image.rectTransform; rect.sizeDelta = new Vector2(482, 494);
@@ -667,7 +667,7 @@ namespace Tordaria.Modlist {
         /// First picks the sprite of the largest image whose on-screen rect area exceeds 80000; a
         /// 400×200 image falls just short. If none qualifies, it falls back to FindSkin's scoring.
         /// </summary>
-        Sprite MediaPanelArt() {
+        Sprite SettingsPanelArt() {
             var manager = SettingsManager._current;
             if (!manager) return null;
             var field = AccessTools.Field(manager.GetType(), "_settingsMenuCanvas");
