@@ -531,7 +531,7 @@ namespace Tordaria.Modlist {
         /// Wraps the opener so a click closes the panel and defers the screen through QueueScreen.
         /// A null opener stays null, which disables the cell.
         /// </summary>
-        Action Resolve(BepInEx.PluginInfo info, bool settings) { var open = RawOpener(info, settings); return open == null ? null : (Action)(() => QueueScreen(open)); }
+        Action Resolve(BepInEx.PluginInfo info, bool settings) { var open = RawOpener(info, settings); return open == null ? null : () => QueueScreen(open); }
         /// <summary>
         /// Only a readable, non-indexed public bool instance property that returns true hides the
         /// gear. Any other shape counts as not hidden.
@@ -547,9 +547,8 @@ namespace Tordaria.Modlist {
         /// </summary>
         Action RawOpener(BepInEx.PluginInfo info, bool settings) {
             if (info.Metadata.GUID == Id || settings && SettingsHidden(info)) return null;
-            string guid = info.Metadata.GUID;
             Action[] entry;
-            if (ModlistApi.Entries.TryGetValue(guid, out entry) && entry[settings ? 1 : 0] != null) return entry[settings ? 1 : 0];
+            if (ModlistApi.Entries.TryGetValue(info.Metadata.GUID, out entry) && entry[settings ? 1 : 0] != null) return entry[settings ? 1 : 0];
             var publicOpener = info.Instance.GetType().GetMethod(settings ? "OpenTordaRiaettings" : "OpenSyberoMenu", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
             if (publicOpener != null && !publicOpener.ContainsGenericParameters && publicOpener.ReturnType == typeof(void)) return () => publicOpener.Invoke(info.Instance, null);
             return FallbackOpener(info, settings);
