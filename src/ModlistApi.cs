@@ -39,7 +39,7 @@ public static class ModlistApi
     public static void Unregister(string pluginGuid) => Entries.Remove(pluginGuid);
     public static void SetMenuInput(string pluginGuid, bool open) => ModlistPlugin.SetMenuInput(pluginGuid, open);
     public static void SetProportionalCamera(string pluginGuid, bool enabled) => ProportionalCamera.Set(pluginGuid, enabled);
-    public static float LocalCameraBodySize(global::CameraFunction camera) => ProportionalCamera.LocalBodySize(camera);
+    public static float LocalCameraBodySize(CameraFunction camera) => ProportionalCamera.LocalBodySize(camera);
     public static bool BlocksGameplay() => !ModlistPlugin.GameplayAllowed();
     public static void ReturnFrom(string pluginGuid, bool settings) => ModlistPlugin.ReturnFrom(pluginGuid, settings);
 }
