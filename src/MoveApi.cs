@@ -331,7 +331,7 @@ public static class MoveApi
         green.EnableKeyword("_ALPHABLEND_ON");
         green.DisableKeyword("_ALPHAPREMULTIPLY_ON");
         green.renderQueue = 3000;
-        bool first = false;
+        bool measured = false;
 
         foreach (GameObject part in Parts(c)) {
             foreach (Renderer renderer in part.GetComponentsInChildren<Renderer>()) {
@@ -369,15 +369,15 @@ public static class MoveApi
                 // Bounds are stored relative to the ghost's position, and Follow later offsets
                 // them from wherever the ghost is placed.
                 bounds.center -= ghost.transform.position;
-                if (first) relativeBounds.Encapsulate(bounds);
+                if (measured) relativeBounds.Encapsulate(bounds);
                 else {
                     relativeBounds = bounds;
-                    first = true;
+                    measured = true;
                 }
             }
         }
-        if (!first) ClearPreview();
-        return first;
+        if (!measured) ClearPreview();
+        return measured;
     }
 
     /// <summary>
