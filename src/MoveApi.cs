@@ -9,7 +9,6 @@
  */
 using System.Collections;
 using System.Collections.Generic;
-using AtlyssCommandLib;
 using UnityEngine;
 
 namespace Tordaria.Modlist;
