@@ -7,7 +7,6 @@
  * offer's Place callback, while Escape, invalid state, Abort or a failure ends through End, which
  * restores everything.
  */
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
