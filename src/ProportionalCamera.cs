@@ -57,8 +57,7 @@ namespace Tordaria.Modlist
         /// </summary>
         static IEnumerable<CodeInstruction> Follow(IEnumerable<CodeInstruction> source, MethodBase __originalMethod)
         {
-            var offsets = AccessTools.Field(typeof(
-                CameraFunction), "positionAdjust");
+            var offsets = AccessTools.Field(typeof(CameraFunction), "positionAdjust");
             var adjusted = 0;
             foreach (var op in source)
             {
@@ -69,8 +68,7 @@ namespace Tordaria.Modlist
                 yield return new CodeInstruction(OpCodes.Ldarg_0);
                 yield return Call(nameof(Height));
             }
-            if (adjusted != (__originalMethod.Name == nameof(
-                CameraFunction.CameraReset) ? 1 : 2))
+            if (adjusted != (__originalMethod.Name == nameof(CameraFunction.CameraReset) ? 1 : 2))
                 throw new InvalidOperationException(
                     "Unexpected camera follow offsets.");
         }
@@ -129,8 +127,7 @@ namespace Tordaria.Modlist
         /// instance second, matching stack order.
         /// </summary>
         static CodeInstruction Call(string name) =>
-            new(OpCodes.Call, AccessTools.Method(typeof(
-                ProportionalCamera), name));
+            new(OpCodes.Call, AccessTools.Method(typeof(ProportionalCamera), name));
 
         static Vector3 Height(Vector3 value, CameraFunction camera)
         {
@@ -151,8 +148,7 @@ namespace Tordaria.Modlist
         {
             MethodInfo original = AccessTools.Method(type, name);
             if (original == null) throw new MissingMethodException(type.Name, name);
-            h.Patch(original, transpiler: new HarmonyMethod(typeof(
-                ProportionalCamera), rewrite));
+            h.Patch(original, transpiler: new HarmonyMethod(typeof(ProportionalCamera), rewrite));
         }
 
         internal static void Install()
@@ -162,10 +158,8 @@ namespace Tordaria.Modlist
             var harmony = new Harmony("tordaria.modlist.proportional-camera");
             try
             {
-                Patch(harmony, typeof(CameraFunction), nameof(
-                    CameraFunction.FollowTargetObj), nameof(Follow));
-                Patch(harmony, typeof(CameraFunction), nameof(
-                    CameraFunction.CameraReset), nameof(Follow));
+                Patch(harmony, typeof(CameraFunction), nameof(CameraFunction.FollowTargetObj), nameof(Follow));
+                Patch(harmony, typeof(CameraFunction), nameof(CameraFunction.CameraReset), nameof(Follow));
                 Patch(harmony, typeof(CameraCollision), "LateUpdate",
                     nameof(Dolly));
                 Patch(harmony, typeof(CameraCollision),
